@@ -41,9 +41,7 @@ namespace Cyvevia.Utils.Licence.LicenceManagerLauncher
             // output path.
             resultFileName = args[0].Replace("-getLicenseInformation:", string.Empty);
 
-            // Exactly three arguments also take this branch and then fail on args[3] with an index
-            // error, which the caller turns into exit code -1.
-            if(args.Length > 2)
+            if(args.Length > 3)
             {
                 productNumbers = args[2].Replace("-productNumbers:", string.Empty).Split(',');
                 moduleNumbers = args[3].Replace("-moduleNumbers:", string.Empty).Split(',');
