@@ -161,7 +161,7 @@ namespace Cyvevia.Utils.Licence.LicenceManagerLauncher
 
             Trace.AutoFlush = true;
             Trace.Listeners.Add(new TextWriterTraceListener(WizardMainWindow.TraceListnerSource));
-            Trace.WriteLine(FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.FriendlyName).FileVersion, "License Manager Version");
+            Trace.WriteLine(FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.FriendlyName)).FileVersion, "License Manager Version");
         }
         protected override void OnStartup(System.Windows.StartupEventArgs e)
         {
