@@ -188,23 +188,23 @@ namespace Cyvevia.Utils.Licence.LicenceManagerLauncher
             // the in-memory source copied out on failure.
             this.setupLogging();
 
-            WizardMainWindow wizzard = null;
+            WizardMainWindow wizard = null;
             try
             {
-                wizzard = new WizardMainWindow(e.Args);
+                wizard = new WizardMainWindow(e.Args);
 
-                wizzard.ShowDialog();
+                wizard.ShowDialog();
 
             }
             catch(Exception ex)
             {
-                FileStream fss = new FileStream(Path.Combine(Path.GetTempPath(), "ZenteViaLicenseManager.log"), FileMode.Create);
+                FileStream logFile = new FileStream(Path.Combine(Path.GetTempPath(), "ZenteViaLicenseManager.log"), FileMode.Create);
                 // The trace stream is rewound so the whole log, not just the part after the
                 // current position, is copied into the temp file.
                 WizardMainWindow.TraceListnerSource.Position = 0;
-                WizardMainWindow.TraceListnerSource.CopyTo(fss);
-                fss.Flush();
-                fss.Close();
+                WizardMainWindow.TraceListnerSource.CopyTo(logFile);
+                logFile.Flush();
+                logFile.Close();
                 System.Windows.MessageBox.Show(string.Format("Ett fel har inträffat. Aktiveringsguiden avslutas med följande meddelande: {0}", ex.Message), "Renbenor Licenshanterare - Aktiveringsguide");
                 Environment.Exit(1);
             }
